@@ -15,10 +15,9 @@ namespace AutopayAutogate
         public static string[] SecureDataGenerator(string PAN, string ExpiryDate, string PIN)
         {
             byte[] publicKey = Resource1.secure;
-            X509Certificate2 certificate = new X509Certificate2();
             string password = "CERTIFICATE_PASSWORD";
-            // Import needs the matching password; a wrong password makes Import throw.
-            certificate.Import(publicKey, password, X509KeyStorageFlags.Exportable);
+            // The constructor needs the matching password; a wrong password makes it throw.
+            X509Certificate2 certificate = new X509Certificate2(publicKey, password, X509KeyStorageFlags.Exportable);
             SecureUtil util = new SecureUtil();
             Tuple<String, String> encrypted_data = util.GetSecureAndPindata(PIN, PAN, ExpiryDate, certificate);
             string[] PAN_PIN = new string[2];

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Crypto.Engines;
@@ -56,7 +57,7 @@ namespace AutopayAutogate.Tests
 
         private static byte[] Decrypt(string secureData)
         {
-            var certificate = new X509Certificate2(Resource1.secure, "CERTIFICATE_PASSWORD", X509KeyStorageFlags.Exportable);
+            var certificate = new X509Certificate2(Resource1.secure, ConfigurationManager.AppSettings["CertificatePassword"], X509KeyStorageFlags.Exportable);
             var engine = new RsaEngine();
             engine.Init(false, DotNetUtilities.GetRsaKeyPair((System.Security.Cryptography.RSA)certificate.PrivateKey).Private);
             byte[] output = engine.ProcessBlock(Hex.Decode(secureData), 0, secureData.Length / 2);

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Security.Cryptography.X509Certificates;
 using Valdeza.CryptoUtil;
 using System.Security.Cryptography;
@@ -15,7 +16,7 @@ namespace AutopayAutogate
         public static string[] SecureDataGenerator(string PAN, string ExpiryDate, string PIN)
         {
             byte[] publicKey = Resource1.secure;
-            string password = "CERTIFICATE_PASSWORD";
+            string password = ConfigurationManager.AppSettings["CertificatePassword"];
             // The constructor needs the matching password; a wrong password makes it throw.
             X509Certificate2 certificate = new X509Certificate2(publicKey, password, X509KeyStorageFlags.Exportable);
             SecureUtil util = new SecureUtil();
@@ -66,7 +67,7 @@ namespace AutopayAutogate
             StringBuilder result = new StringBuilder(b);
             foreach (byte yt in data)
             {
-                result.Append(chars[yt % (chars.Length - 1)]);
+                result.Append(chars[yt % chars.Length]);
             }
             return result.ToString();
         }
@@ -90,7 +91,7 @@ namespace AutopayAutogate
             StringBuilder result = new StringBuilder(b);
             foreach (byte yt in data)
             {
-                result.Append(chars[yt % (chars.Length - 1)]);
+                result.Append(chars[yt % chars.Length]);
             }
             return result.ToString();
         }

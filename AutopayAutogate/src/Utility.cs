@@ -15,10 +15,10 @@ namespace AutopayAutogate
         /// </summary>
         public static string[] SecureDataGenerator(string PAN, string ExpiryDate, string PIN)
         {
-            byte[] publicKey = Resource1.secure;
+            byte[] certificateData = Resource1.secure;
             string password = ConfigurationManager.AppSettings["CertificatePassword"];
             // The constructor needs the matching password; a wrong password makes it throw.
-            X509Certificate2 certificate = new X509Certificate2(publicKey, password, X509KeyStorageFlags.Exportable);
+            X509Certificate2 certificate = new X509Certificate2(certificateData, password, X509KeyStorageFlags.Exportable);
             SecureUtil util = new SecureUtil();
             Tuple<String, String> encrypted_data = util.GetSecureAndPindata(PIN, PAN, ExpiryDate, certificate);
             string[] PAN_PIN = new string[2];
@@ -53,21 +53,15 @@ namespace AutopayAutogate
         public static string RandomKeyGenerator()
         {
             int size = 10;
-            char[] chars = new char[8];
-            string a = "123456";
-            chars = a.ToCharArray();
-            int b = size;
-            byte[] data = new byte[1];
+            string digits = "123456";
+            char[] chars = digits.ToCharArray();
+            byte[] data = new byte[size];
             RNGCryptoServiceProvider crypto = new RNGCryptoServiceProvider();
-            // This one-byte result is discarded; only the ten-byte buffer below is used.
             crypto.GetNonZeroBytes(data);
-            b = size;
-            data = new byte[b];
-            crypto.GetNonZeroBytes(data);
-            StringBuilder result = new StringBuilder(b);
-            foreach (byte yt in data)
+            StringBuilder result = new StringBuilder(size);
+            foreach (byte randomByte in data)
             {
-                result.Append(chars[yt % chars.Length]);
+                result.Append(chars[randomByte % chars.Length]);
             }
             return result.ToString();
         }
@@ -78,20 +72,15 @@ namespace AutopayAutogate
         public static string RandomFilenameGenerator()
         {
             int size = 5;
-            char[] chars = new char[4];
-            string a = "ABCDEFGHIJKLMNOPQRSTVWYXZ";
-            chars = a.ToCharArray();
-            int b = size;
-            byte[] data = new byte[1];
+            string letters = "ABCDEFGHIJKLMNOPQRSTVWYXZ";
+            char[] chars = letters.ToCharArray();
+            byte[] data = new byte[size];
             RNGCryptoServiceProvider crypto = new RNGCryptoServiceProvider();
             crypto.GetNonZeroBytes(data);
-            b = size;
-            data = new byte[b];
-            crypto.GetNonZeroBytes(data);
-            StringBuilder result = new StringBuilder(b);
-            foreach (byte yt in data)
+            StringBuilder result = new StringBuilder(size);
+            foreach (byte randomByte in data)
             {
-                result.Append(chars[yt % chars.Length]);
+                result.Append(chars[randomByte % chars.Length]);
             }
             return result.ToString();
         }
@@ -100,9 +89,9 @@ namespace AutopayAutogate
         /// The inputs are concatenated with no delimiters, and totalAmount uses the default double
         /// formatting. The result is SHA-512 as 128 uppercase hex characters.
         /// </summary>
-        public static string MacKeyGenerator(string terminalId, string totalBeneficiaryCodes, double totalAmount, string TotalbeneficiaryAccounts)
+        public static string MacKeyGenerator(string terminalId, string totalBeneficiaryCodes, double totalAmount, string totalBeneficiaryAccounts)
         {
-            var macKeys = terminalId + totalBeneficiaryCodes + totalAmount + TotalbeneficiaryAccounts;
+            var macKeys = terminalId + totalBeneficiaryCodes + totalAmount + totalBeneficiaryAccounts;
             byte[] macKeysBytes = System.Text.Encoding.ASCII.GetBytes(macKeys);
             SHA512 sha = new SHA512Managed();
             byte[] hashedByte = sha.ComputeHash(macKeysBytes);

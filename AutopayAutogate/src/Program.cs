@@ -15,7 +15,7 @@ namespace AutopayAutogate
             string PAN = "6280511000000095";
             string ExpirationDate = "1226";
             string terminalid = "3SOLRENEX0001";
-            string[] PAN_PIN = new string[2];
+            string[] PAN_PIN;
            
             // Element 0 is the secured PAN and element 1 is the secured PIN, in the order
             // SecureDataGenerator fills them.
@@ -32,18 +32,18 @@ namespace AutopayAutogate
             bool AllowPartial = true;
 
             // These four values form the first CSV line, in the order they are added.
-            List<string> Field_Way4_2_Additional_Review = new List<string>();
+            List<string> PaymentMetadata = new List<string>();
 
-            Field_Way4_2_Additional_Review.Add(PaymentMetadataKeys);
-            Field_Way4_2_Additional_Review.Add(PaymentMetadataValues);
-            Field_Way4_2_Additional_Review.Add(AllowPartial.ToString());
-            Field_Way4_2_Additional_Review.Add(terminalid);
+            PaymentMetadata.Add(PaymentMetadataKeys);
+            PaymentMetadata.Add(PaymentMetadataValues);
+            PaymentMetadata.Add(AllowPartial.ToString());
+            PaymentMetadata.Add(terminalid);
 
-            string SecurePAN = (string)PAN_PIN.GetValue(0);
-            string NIBSSChannelId_6_0 = "0005276807";
-            string MessageTypeIndicator_6_0 = "20";
-            string TransactionType_6_0 = "058";
-            string SecurePIN = (string)PAN_PIN.GetValue(1);
+            string SecurePAN = PAN_PIN[0];
+            string NIBSSChannelId = "0005276807";
+            string MessageTypeIndicator = "20";
+            string TransactionType = "058";
+            string SecurePIN = PAN_PIN[1];
 
             string totalBeneficiaryCodes = "";
             long totalBeneficiaryAmounts = 0;
@@ -81,18 +81,18 @@ namespace AutopayAutogate
             
 
             //MacKey = hash(terminalId + totalBeneficiaryCodes + totalAmountInKobo + _totalAccounts)
-            string MacKey_6_0 = Utility.MacKeyGenerator(terminalid, totalBeneficiaryCodes, totalBeneficiaryAmounts, totalBeneficiaryAccounts);
+            string MacKey = Utility.MacKeyGenerator(terminalid, totalBeneficiaryCodes, totalBeneficiaryAmounts, totalBeneficiaryAccounts);
             
             // These six values form the second CSV line. Their order here is the column order in
             // the file.
             List<string> MandatoryFields = new List<string>();
 
             MandatoryFields.Add(SecurePAN);
-            MandatoryFields.Add(NIBSSChannelId_6_0);
-            MandatoryFields.Add(MessageTypeIndicator_6_0);
-            MandatoryFields.Add(TransactionType_6_0);
+            MandatoryFields.Add(NIBSSChannelId);
+            MandatoryFields.Add(MessageTypeIndicator);
+            MandatoryFields.Add(TransactionType);
             MandatoryFields.Add(SecurePIN);
-            MandatoryFields.Add(MacKey_6_0);
+            MandatoryFields.Add(MacKey);
            
 
             //FilenName
@@ -103,9 +103,9 @@ namespace AutopayAutogate
             using (CsvFileWriter writer = new CsvFileWriter(FileName))
             {
                 CsvRow header = new CsvRow();
-                for(int i=0;i<Field_Way4_2_Additional_Review.Count;i++)
+                for(int i=0;i<PaymentMetadata.Count;i++)
                 {
-                    header.Add(String.Format("{0}" , Field_Way4_2_Additional_Review[i]));
+                    header.Add(String.Format("{0}" , PaymentMetadata[i]));
                 }
                 writer.WriteRow(header);
 
